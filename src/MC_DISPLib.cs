@@ -178,6 +178,14 @@ namespace MC_DISPLib
 		[MethodImpl(MethodImplOptions.InternalCall | MethodImplOptions.PreserveSig)]
 		[DispId(6)]
 		public virtual extern void getTemp();
+
+		public virtual extern event _DMC_DISPEvents_tempResultCallbackEventHandler tempResultCallback;
+	}
+	[ComImport]
+	[Guid("9F506D7B-9EA0-43F6-AFE3-522793778967")]
+	[CoClass(typeof(MC_DISPClass))]
+	public interface MC_DISP : _DMC_DISP, _DMC_DISPEvents_Event
+	{
 	}
 	[ComImport]
 	[TypeLibType(TypeLibTypeFlags.FDispatchable)]
@@ -222,6 +230,11 @@ namespace MC_DISPLib
 		[DispId(1)]
 		[MethodImpl(MethodImplOptions.InternalCall | MethodImplOptions.PreserveSig)]
 		void tempResultCallback(float tempResult);
+	}
+	[ComEventInterface(typeof(_DMC_DISPEvents), typeof(_DMC_DISPEvents_EventProvider))]
+	public interface _DMC_DISPEvents_Event
+	{
+		event _DMC_DISPEvents_tempResultCallbackEventHandler tempResultCallback;
 	}
 	[ComVisible(false)]
 	public delegate void _DMC_DISPEvents_tempResultCallbackEventHandler(float tempResult);
