@@ -111,11 +111,12 @@ static int Check(Control *control)
 
 static void GetTemp(Control *control)
 {
+	float reading = Reading(control);
 	for (int i = 0; control->open && i < MAX_SINKS; i++)
 	{
 		if (control->sinks[i])
 		{
-			((void (*)(Sink, float))(*control->sinks[i])[7])(control->sinks[i], Reading(control));
+			((void (*)(Sink, float))(*control->sinks[i])[7])(control->sinks[i], reading);
 		}
 	}
 }
