@@ -6,6 +6,7 @@ namespace MC_DISPLib
 {
 	internal sealed partial class _DMC_DISPEvents_EventProvider
 	{
+		// The Finalize() that Dispose calls: a method, not a destructor, so sinks stay advised until Dispose.
 		public void Finalize()
 		{
 			bool lockTaken = default(bool);
