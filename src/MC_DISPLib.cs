@@ -59,7 +59,7 @@ namespace MC_DISPLib
 				75
 			});
 			m_ConnectionPointContainer.FindConnectionPoint(ref guid, out ppCP);
-			m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)ppCP;
+			m_ConnectionPoint = ppCP;
 			m_aEventSinkHelpers = new System.Collections.ArrayList();
 		}
 
