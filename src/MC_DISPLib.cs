@@ -105,7 +105,7 @@ namespace MC_DISPLib
 							do
 							{
 								_DMC_DISPEvents_SinkHelper sinkHelper = (_DMC_DISPEvents_SinkHelper)m_aEventSinkHelpers[index];
-								if ((sinkHelper.m_tempResultCallbackDelegate != null) && sinkHelper.m_tempResultCallbackDelegate.Equals(value) == true)
+								if (sinkHelper.m_tempResultCallbackDelegate != null && sinkHelper.m_tempResultCallbackDelegate.Equals(value))
 								{
 									m_aEventSinkHelpers.RemoveAt(index);
 									m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
