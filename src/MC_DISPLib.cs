@@ -39,25 +39,7 @@ namespace MC_DISPLib
 		private void Init()
 		{
 			System.Runtime.InteropServices.ComTypes.IConnectionPoint ppCP = null;
-			Guid guid = new Guid(new byte[16]
-			{
-				214,
-				35,
-				40,
-				183,
-				90,
-				1,
-				211,
-				64,
-				157,
-				94,
-				36,
-				121,
-				4,
-				224,
-				190,
-				75
-			});
+			Guid guid = typeof(_DMC_DISPEvents).GUID;
 			m_ConnectionPointContainer.FindConnectionPoint(ref guid, out ppCP);
 			m_ConnectionPoint = ppCP;
 			m_aEventSinkHelpers = new System.Collections.ArrayList();
